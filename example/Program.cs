@@ -11,6 +11,7 @@ SqlDalPlug plug = new SqlDalPlug { Application = application };
 plug.Load();
 
 IAccLevelset levels = (IAccLevelset)application.GetService(typeof(IAccLevelset));
+Console.WriteLine("id\tlevel_name\ttimeseg_name");
 foreach (DataRow row in levels.GetList("").Tables[0].Rows)
 {
     Console.WriteLine("{0}\t{1}\t{2}", row["id"], row["level_name"], row["timeseg_name"]);

@@ -183,13 +183,13 @@ namespace SqlServerStandIn
             for (int i = 0; r.BaseStream.Position < payload.Length; i++)
             {
                 string name = Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte() * 2));
-                r.ReadByte();
+                byte status = r.ReadByte();
                 object value = ReadValue(r);
                 if (i == 0)
                 {
                     statement = (string)value;
                 }
-                else if (i > 1)
+                else if (i > 1 && (status & 0x02) == 0) // 0x02: no value supplied, left to its default
                 {
                     parameters.Add(new SqliteParameter(name, value));
                 }
