@@ -17,12 +17,10 @@ namespace OBMEVAN.Data.DBUtility
         }
 
         private Connection connection = new ConnectionClass();
-        private bool isOpen;
 
         public void Open()
         {
             connection.Open(ConnectionString, "", "", 0);
-            isOpen = true;
         }
 
         public void BeginTransaction()
@@ -47,11 +45,7 @@ namespace OBMEVAN.Data.DBUtility
 
         public void Close()
         {
-            if (isOpen)
-            {
-                connection.Close();
-                isOpen = false;
-            }
+            connection.Close();
         }
 
         public void Dispose()

@@ -89,45 +89,56 @@ namespace SqlServerStandIn
                         byte type = ReadMessage(stream, out byte[] payload);
                         MemoryStream answer = new MemoryStream();
                         BinaryWriter w = new BinaryWriter(answer);
-                        switch (type)
+                        try
                         {
-                            case 0x12: // pre-login: version 15.0, encryption not supported
-                                w.Write(new byte[] { 0x00, 0x00, 0x0B, 0x00, 0x06, 0x01, 0x00, 0x11, 0x00, 0x01, 0xFF, 0x0F, 0x00, 0x07, 0xD0, 0x00, 0x00, 0x02 });
-                                break;
-                            case 0x10: // login: the collation, LOGINACK, DONE
-                                w.Write((byte)0xE3);
-                                w.Write((ushort)8);
-                                w.Write(new byte[] { 7, 5 });
-                                w.Write(Collation);
-                                w.Write((byte)0);
-                                byte[] name = Encoding.Unicode.GetBytes("SqlServerStandIn");
-                                w.Write((byte)0xAD);
-                                w.Write((ushort)(10 + name.Length));
-                                w.Write(new byte[] { 0x01, 0x74, 0x00, 0x00, 0x04, (byte)(name.Length / 2) });
-                                w.Write(name);
-                                w.Write(new byte[] { 15, 0, 0x07, 0xD0 });
-                                WriteDone(w, 0, 0, 0);
-                                break;
-                            case 0x01: // SQL batch
-                                int headers = BitConverter.ToInt32(payload, 0);
-                                Execute(w, db, Encoding.Unicode.GetString(payload, headers, payload.Length - headers), new List<SqliteParameter>());
-                                break;
-                            case 0x03: // RPC: sp_executesql
-                                ExecuteRpc(w, db, payload);
-                                break;
-                            default:
-                                WriteError(w, "Request type " + type + " is not supported.");
-                                break;
+                            Answer(w, db, type, payload);
+                        }
+                        catch (Exception e)
+                        {
+                            // A failed request answers with the error alone.
+                            answer.SetLength(0);
+                            WriteError(w, e.Message);
                         }
                         Send(stream, answer.ToArray());
                     }
                 }
-                catch (EndOfStreamException)
-                {
-                }
                 catch (IOException)
                 {
+                    // The client went away.
                 }
+            }
+        }
+
+        private static void Answer(BinaryWriter w, SqliteConnection db, byte type, byte[] payload)
+        {
+            switch (type)
+            {
+                case 0x12: // pre-login: version 15.0, encryption not supported
+                    w.Write(new byte[] { 0x00, 0x00, 0x0B, 0x00, 0x06, 0x01, 0x00, 0x11, 0x00, 0x01, 0xFF, 0x0F, 0x00, 0x07, 0xD0, 0x00, 0x00, 0x02 });
+                    break;
+                case 0x10: // login: the collation, LOGINACK, DONE
+                    w.Write((byte)0xE3);
+                    w.Write((ushort)8);
+                    w.Write(new byte[] { 7, 5 });
+                    w.Write(Collation);
+                    w.Write((byte)0);
+                    byte[] name = Encoding.Unicode.GetBytes("SqlServerStandIn");
+                    w.Write((byte)0xAD);
+                    w.Write((ushort)(10 + name.Length));
+                    w.Write(new byte[] { 0x01, 0x74, 0x00, 0x00, 0x04, (byte)(name.Length / 2) });
+                    w.Write(name);
+                    w.Write(new byte[] { 15, 0, 0x07, 0xD0 });
+                    WriteDone(w, 0, 0, 0);
+                    break;
+                case 0x01: // SQL batch
+                    int headers = BitConverter.ToInt32(payload, 0);
+                    Execute(w, db, Encoding.Unicode.GetString(payload, headers, payload.Length - headers), new List<SqliteParameter>());
+                    break;
+                case 0x03: // RPC: sp_executesql
+                    ExecuteRpc(w, db, payload);
+                    break;
+                default:
+                    throw new NotSupportedException("Request type " + type + " is not supported.");
             }
         }
 
@@ -174,8 +185,7 @@ namespace SqlServerStandIn
             ushort procId = procName == 0xFFFF ? r.ReadUInt16() : (ushort)0;
             if (procId != 10)
             {
-                WriteError(w, "Only sp_executesql is supported.");
-                return;
+                throw new NotSupportedException("Only sp_executesql is supported.");
             }
             r.ReadUInt16();
             string statement = null;
@@ -265,38 +275,27 @@ namespace SqlServerStandIn
 
         /// <summary>
         /// Runs the statements on SQLite and writes each result set, then a DONE with the rows
-        /// affected; a failure is written as an error.
+        /// affected.
         /// </summary>
         private static void Execute(BinaryWriter w, SqliteConnection db, string sql, List<SqliteParameter> parameters)
         {
-            MemoryStream results = new MemoryStream();
-            try
+            using (SqliteCommand cmd = new SqliteCommand(Translate(sql), db))
             {
-                using (SqliteCommand cmd = new SqliteCommand(Translate(sql), db))
+                cmd.Parameters.AddRange(parameters);
+                using (SqliteDataReader reader = cmd.ExecuteReader())
                 {
-                    cmd.Parameters.AddRange(parameters);
-                    using (SqliteDataReader reader = cmd.ExecuteReader())
+                    do
                     {
-                        BinaryWriter rw = new BinaryWriter(results);
-                        do
+                        if (reader.FieldCount > 0)
                         {
-                            if (reader.FieldCount > 0)
-                            {
-                                WriteResultSet(rw, reader);
-                            }
+                            WriteResultSet(w, reader);
                         }
-                        while (reader.NextResult());
-                        int affected = reader.RecordsAffected;
-                        WriteDone(rw, (ushort)(affected >= 0 ? 0x10 : 0), 0, Math.Max(affected, 0));
                     }
+                    while (reader.NextResult());
+                    int affected = reader.RecordsAffected;
+                    WriteDone(w, (ushort)(affected >= 0 ? 0x10 : 0), 0, Math.Max(affected, 0));
                 }
             }
-            catch (Exception e) when (e is SqliteException || e is InvalidOperationException || e is FormatException)
-            {
-                WriteError(w, e.Message);
-                return;
-            }
-            w.Write(results.ToArray());
         }
 
         private static void WriteResultSet(BinaryWriter w, SqliteDataReader reader)
