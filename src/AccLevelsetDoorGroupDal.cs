@@ -113,7 +113,8 @@ namespace OBMEVAN.Data.SqlDbDAL
                 }
                 catch 
                 {
-                    return 0;
+                    if (conn.State != 0) conn.Close();
+                    throw;
                 }
 
             }

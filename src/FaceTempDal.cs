@@ -77,7 +77,7 @@ namespace OBMEVAN.Data.SqlDbDAL {
         /// </summary>
         public void Add(List<FaceTemp> list) {
             if (list != null && list.Count > 0) {
-                DbHelperADODB helper = new DbHelperADODB();
+                using DbHelperADODB helper = new DbHelperADODB();
                 helper.Open();
                 Recordset recordset = helper.GetRecordSet("FaceTemp", CommandTypeEnum.adCmdTableDirect);
                 foreach (FaceTemp model in list) {
@@ -104,7 +104,7 @@ namespace OBMEVAN.Data.SqlDbDAL {
         /// 更新一条数据
         /// </summary>
         public bool Update(OBMEVAN.Data.Model.FaceTemp model) {
-            DbHelperADODB helper = new DbHelperADODB();
+            using DbHelperADODB helper = new DbHelperADODB();
             helper.Open();
             // 过滤掉不必要的记录，以缩小查找范围
             Recordset recordset = helper.GetRecordSet("Select * from FaceTemp Where TemplateId=" + model.TemplateId.ToString(), CommandTypeEnum.adCmdText);
@@ -138,7 +138,7 @@ namespace OBMEVAN.Data.SqlDbDAL {
         /// </summary>
         public void Update(List<FaceTemp> list) {
             if (list != null && list.Count > 0) {
-                DbHelperADODB helper = new DbHelperADODB();
+                using DbHelperADODB helper = new DbHelperADODB();
                 helper.Open();
                 Recordset recordset = helper.GetRecordSet("FaceTemp", CommandTypeEnum.adCmdTableDirect);
                 foreach (FaceTemp model in list) {
@@ -213,9 +213,16 @@ namespace OBMEVAN.Data.SqlDbDAL {
             if (PinList == null || "" == PinList.Trim()) {
                 return true;
             }
+            string[] pins = PinList.Split(',');
+            SqlParameter[] parameters = new SqlParameter[pins.Length];
+            for (int n = 0; n < pins.Length; n++) {
+                parameters[n] = new SqlParameter("@pin" + n, SqlDbType.Int, 4);
+                parameters[n].Value = int.Parse(pins[n]);
+                pins[n] = parameters[n].ParameterName;
+            }
             StringBuilder strSql = new StringBuilder();
-            strSql.Append("delete from FaceTemp where pin in (" + PinList + ")");
-            int rows = DbHelperSQL.ExecuteSql(strSql.ToString());
+            strSql.Append("delete from FaceTemp where pin in (" + string.Join(",", pins) + ")");
+            int rows = DbHelperSQL.ExecuteSql(strSql.ToString(), parameters);
             if (rows >= 0) {
                 return true;
             } else {

@@ -85,10 +85,17 @@ namespace OBMEVAN.Data.SqlDbDAL {
         }
 
         public bool DeleteByReportIdList(string Idlist) {
+            string[] ids = Idlist.Split(',');
+            SqlParameter[] parameters = new SqlParameter[ids.Length];
+            for (int n = 0; n < ids.Length; n++) {
+                parameters[n] = new SqlParameter("@p_CRId" + n, SqlDbType.Int, 4);
+                parameters[n].Value = int.Parse(ids[n]);
+                ids[n] = parameters[n].ParameterName;
+            }
             StringBuilder strSql = new StringBuilder();
             strSql.Append("delete from ReportField ");
-            strSql.Append(" where CRId in (" + Idlist + ")  ");
-            int rows = DbHelperSQL.ExecuteSql(strSql.ToString());
+            strSql.Append(" where CRId in (" + string.Join(",", ids) + ")  ");
+            int rows = DbHelperSQL.ExecuteSql(strSql.ToString(), parameters);
             if (rows > 0) {
                 return true;
             } else {

@@ -75,6 +75,7 @@ namespace OBMEVAN.Data.SqlDbDAL
         void Application_ConnectionStringChangedEvent(object sender, EventArgs e)
         {
             DbHelperSQL.connectionString = Application.ConnectionString;
+            DbHelperSqlDbEx.ConnectionString = Application.ConnectionString;
         }
 
         public override void UnLoad()
@@ -82,6 +83,7 @@ namespace OBMEVAN.Data.SqlDbDAL
             base.UnLoad();
 
             if (Application == null) return;
+            Application.ConnectionStringChangedEvent -= new EventHandler(Application_ConnectionStringChangedEvent);
             object findService = Application.GetService(typeof(OBMEVAN.Data.IDAL.IAccDoor));
             if (findService == null) return;
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using OBMEVAN.Data.IDAL;
 using OBMEVAN.Data.Model;
@@ -25,6 +26,9 @@ namespace OBMEVAN.Data.SqlDbDAL.Tests
             Assert.Equal(1, groups.Add(Link(1, 1, 5)));
             Assert.Equal(3, groups.Add(new List<AccLevelsetDoorGroup> { Link(1, 2, 5), Link(2, 3, 6), Link(2, 4, 6) }));
             Assert.Equal(0, groups.Add(new List<AccLevelsetDoorGroup>()));
+            Host.Application.ConnectionString = "Data Source=127.0.0.1,1;User ID=sa;Password=standin;Connect Timeout=1";
+            try { Assert.ThrowsAny<Exception>(() => groups.Add(new List<AccLevelsetDoorGroup> { Link(1, 1, 5) })); }
+            finally { Host.Application.ConnectionString = Host.ConnectionString; }
 
             Assert.Equal(4, groups.GetMaxId());
             Assert.True(groups.Exists(4));

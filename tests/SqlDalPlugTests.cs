@@ -30,6 +30,7 @@ namespace OBMEVAN.Data.SqlDbDAL.Tests
 
             application.ConnectionString = "Data Source=127.0.0.1,1;User ID=sa;Password=other";
             Assert.Equal(application.ConnectionString, DbHelperSQL.connectionString);
+            Assert.Equal(application.ConnectionString, DbHelperSqlDbEx.ConnectionString);
             application.ConnectionString = Host.ConnectionString;
 
             plug.UnLoad();

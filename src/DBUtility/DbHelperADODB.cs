@@ -48,9 +48,12 @@ namespace OBMEVAN.Data.DBUtility
             connection.Close();
         }
 
+        /// <summary>
+        /// Closes the connection if it is still open.
+        /// </summary>
         public void Dispose()
         {
-            Close();
+            if (connection.State != 0) Close();
         }
     }
 }

@@ -51,6 +51,14 @@ namespace ADODB
         {
             SqlConnection.Close();
         }
+
+        /// <summary>
+        /// 1 (adStateOpen) while open, else 0 (adStateClosed).
+        /// </summary>
+        public int State
+        {
+            get { return SqlConnection != null && SqlConnection.State == ConnectionState.Open ? 1 : 0; }
+        }
     }
 
     public class RecordsetClass : Recordset { }
