@@ -83,7 +83,7 @@ namespace OBMEVAN.Data.SqlDbDAL
 
                 ADODB.Connection conn = new ADODB.ConnectionClass();
                 ADODB.Recordset rs = new ADODB.RecordsetClass();
-                int iNubmer = 0;
+                int iNumber = 0;
 
                 try
                 {
@@ -105,11 +105,11 @@ namespace OBMEVAN.Data.SqlDbDAL
                         rs.Fields["level_timeseg_id"].Value = model.level_timeseg_id;
                         rs.Update(missing, missing);
                         // The count rises only after Update has returned for that row.
-                        iNubmer++;
+                        iNumber++;
                     }
                     rs.Close();
                     conn.Close();
-                    return iNubmer;
+                    return iNumber;
                 }
                 catch 
                 {

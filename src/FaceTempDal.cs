@@ -354,23 +354,23 @@ namespace OBMEVAN.Data.SqlDbDAL {
             DataSet ds = DbHelperSQL.Query(sql);
             if (ds == null || ds.Tables.Count <= 0) return dic;
             DataTable dt = ds.Tables[0];
-            int key1, key2, key3;
+            int templateId, pin, faceId;
             foreach (DataRow dr in dt.Rows) {
-                int.TryParse(dr["TemplateId"].ToString(), out key1);
-                int.TryParse(dr["pin"].ToString(), out key2);
-                int.TryParse(dr["faceId"].ToString(), out key3);
+                int.TryParse(dr["TemplateId"].ToString(), out templateId);
+                int.TryParse(dr["pin"].ToString(), out pin);
+                int.TryParse(dr["faceId"].ToString(), out faceId);
                 Dictionary<int, int> tmp;
-                if (!dic.ContainsKey(key2)) {
+                if (!dic.ContainsKey(pin)) {
                     tmp = new Dictionary<int, int>();
-                    tmp.Add(key1, key3);
-                    dic.Add(key2, tmp);
+                    tmp.Add(templateId, faceId);
+                    dic.Add(pin, tmp);
                 }
                 else {
-                    tmp = dic[key2];
-                    if (!tmp.ContainsValue(key3)) {
-                        tmp.Add(key1, key3);
+                    tmp = dic[pin];
+                    if (!tmp.ContainsValue(faceId)) {
+                        tmp.Add(templateId, faceId);
                     }
-                    dic[key2] = tmp;
+                    dic[pin] = tmp;
                 }
             }
             return dic;
