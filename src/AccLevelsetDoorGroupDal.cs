@@ -77,18 +77,15 @@ namespace OBMEVAN.Data.SqlDbDAL
         {
             if (list != null && list.Count > 0)
             {
-                // The connection string comes from DbHelperADODB, not DbHelperSQL.
-                string connectionString = DbHelperADODB.ConnectionString;
-             
-
                 ADODB.Connection conn = new ADODB.ConnectionClass();
                 ADODB.Recordset rs = new ADODB.RecordsetClass();
                 int iNumber = 0;
 
                 try
                 {
-                    conn.Open(connectionString, "", "", 0);
-                    rs.Open("acc_levelset_door_group", conn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockOptimistic, 2);
+                    // The connection string comes from DbHelperADODB, not DbHelperSQL.
+                    conn.Open(DbHelperADODB.ConnectionString, "", "", 0);
+                    rs.Open("acc_levelset_door_group", conn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockOptimistic, (int)ADODB.CommandTypeEnum.adCmdTable);
 
                     // Missing.Value fills the optional COM arguments, so AddNew and Update use
                     // their defaults.
@@ -390,7 +387,7 @@ namespace OBMEVAN.Data.SqlDbDAL
             // Removes every link row; acc_levelset itself is not touched.
             StringBuilder strSql = new StringBuilder();
             strSql.Append("truncate table acc_levelset_door_group");
-            int rows = OBMEVAN.Data.DBUtility.DbHelperSQL.ExecuteSql(strSql.ToString());
+            OBMEVAN.Data.DBUtility.DbHelperSQL.ExecuteSql(strSql.ToString());
         }
 
 		#endregion  BasicMethod

@@ -284,7 +284,6 @@ namespace OBMEVAN.Data.SqlDbDAL {
 					new SqlParameter("@TEMPLATEID", SqlDbType.Int,4)			};
             parameters[0].Value = TEMPLATEID;
 
-            OBMEVAN.Data.Model.FaceTemp model = new OBMEVAN.Data.Model.FaceTemp();
             DataSet ds = DbHelperSQL.Query(strSql.ToString(), parameters);
 
             if (ds != null) {
@@ -341,7 +340,7 @@ namespace OBMEVAN.Data.SqlDbDAL {
         public void InitTable() {
             StringBuilder strSql = new StringBuilder();
             strSql.Append("truncate table FaceTemp");
-            int rows = DbHelperSQL.ExecuteSql(strSql.ToString());
+            DbHelperSQL.ExecuteSql(strSql.ToString());
         }
 
         /// <summary>
@@ -430,7 +429,7 @@ namespace OBMEVAN.Data.SqlDbDAL {
                 StringBuilder strSql = new StringBuilder();
                 strSql.Append("update FaceTemp set StateMigrationFlag='1' ");
                 strSql.Append(" where TEMPLATEID in (" + StringInID + ")");
-                int i_flag = DbHelperSQL.ExecuteSql(strSql.ToString()); ;
+                int i_flag = DbHelperSQL.ExecuteSql(strSql.ToString());
                 return i_flag >= 0 ? true : false;
             }
             return false;

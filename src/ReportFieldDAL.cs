@@ -159,7 +159,7 @@ namespace OBMEVAN.Data.SqlDbDAL {
         public void InitTable() {
             StringBuilder strSql = new StringBuilder();
             strSql.Append("Truncate Table ReportField");
-            int rows = DbHelperSQL.ExecuteSql(strSql.ToString());
+            DbHelperSQL.ExecuteSql(strSql.ToString());
         }
 
         #endregion  BasicMethod
